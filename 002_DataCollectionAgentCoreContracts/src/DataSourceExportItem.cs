@@ -339,9 +339,9 @@ namespace DataCollection.Agent.Core.Contracts
 
             if (IsBackgroundDownloadable)
             {
-                // Accepts 2 through 671 inclusive; 672 is rejected even though the message says
-                // 672 is allowed. Only checked when background download is on.
-                if (UpdateFrequency < 2 || UpdateFrequency >= 672)
+                // Accepts 2 through 672 inclusive, as the message says. Only checked when
+                // background download is on.
+                if (UpdateFrequency < 2 || UpdateFrequency > 672)
                 {
                     valid = false;
                 }

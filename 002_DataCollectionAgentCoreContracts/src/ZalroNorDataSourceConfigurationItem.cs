@@ -422,9 +422,9 @@ namespace DataCollection.Agent.Core.Contracts
 
             if(IsBackgroundUpdateable)
             {
-                // Accepts 2 through 671 inclusive; 672 is rejected even though the message says
-                // 672 is allowed. Frequency is only checked when background update is on.
-                if(UpdateFrequency < 2 || UpdateFrequency >= 672)
+                // Accepts 2 through 672 inclusive, as the message says. Frequency is only checked
+                // when background update is on.
+                if(UpdateFrequency < 2 || UpdateFrequency > 672)
                 {
                     valid = false;
                 }

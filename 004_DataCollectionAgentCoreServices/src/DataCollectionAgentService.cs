@@ -42,7 +42,7 @@ namespace DataCollection.Agent.Core.Services
 
         /// <summary>
         /// The second argument is true for a normal run and false for a retry; forceUpload is
-        /// passed through unchanged.
+        /// passed through unchanged, and a retry forces the upload.
         /// </summary>
         public async Task<ServiceResult<bool>> ProcessDataSourceItem(ZalroNorDataSourceConfigurationItem dataSourceItem, bool forceUpload = false)
         {
@@ -53,7 +53,7 @@ namespace DataCollection.Agent.Core.Services
         public async Task<ServiceResult<bool>> RetryDataSourceItem(ZalroNorDataSourceConfigurationItem dataSourceItem)
         {
             Datasources MyDatasources = new Datasources();
-            return await MyDatasources.ProcessItem(dataSourceItem, false, false);
+            return await MyDatasources.ProcessItem(dataSourceItem, false, true);
         }
 
         /// <summary>
