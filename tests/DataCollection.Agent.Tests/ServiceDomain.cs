@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+
+namespace DataCollection.Agent.Tests
+{
+    /// <summary>
+    /// Runs code in an application domain whose entry assembly is the Windows service exe beside the
+    /// tests, as it is under mono-service, so that SaveExtensions finds the Extensions folder beside it.
+    /// </summary>
+    public static class ServiceDomain
+    {
+        public static void Run(CrossAppDomainDelegate action)
+        {
+            var setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ShadowCopyFiles = "false";
+            var domain = AppDomain.CreateDomain("service", null, setup);
+            try
+            {
+                // Outside mono-service the service's Main only prints a notice and returns.
+                domain.ExecuteAssembly(Path.Combine(setup.ApplicationBase, "DataCollection.Agent.Host.WindowsService.exe"));
+                domain.DoCallBack(action);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+}
