@@ -13,7 +13,8 @@ using System.Text.Json;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.WebUtilities;
 
-var builder = WebApplication.CreateBuilder(args);
+// appsettings.json is read from beside the program, wherever it is started from.
+var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 var settings = app.Configuration;

@@ -34,10 +34,7 @@ namespace DataCollection.Agent.Tests
         public void Start(string apiKey)
         {
             Dispose();
-            // bin/<configuration>/net48 of this project mirrors bin/<configuration>/net10.0 of the stand-in.
-            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            var root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
-            var dll = Path.Combine(root, "stubs", "PresentationService", "bin", bin.Parent.Name, "net10.0", "PresentationService.dll");
+            var dll = BuildOutput(Path.Combine("stubs", "PresentationService"), "net10.0", "PresentationService.dll");
             var urls = Address.GetLeftPart(UriPartial.Authority);
             m_Process = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --Urls {1} --ApiKey {2}", dll, urls, apiKey))
             {
@@ -45,11 +42,16 @@ namespace DataCollection.Agent.Tests
                 WorkingDirectory = Path.GetDirectoryName(dll)
             });
 
+            WaitForPort(Address);
+        }
+
+        public static void WaitForPort(Uri address)
+        {
             for (int attempt = 0; ; attempt++)
             {
                 try
                 {
-                    using (new TcpClient(Address.Host, Address.Port))
+                    using (new TcpClient(address.Host, address.Port))
                     {
                         return;
                     }
@@ -59,6 +61,17 @@ namespace DataCollection.Agent.Tests
                     Thread.Sleep(200);
                 }
             }
+        }
+
+        /// <summary>
+        /// A file in the build output of another project of the solution; bin/configuration/net48
+        /// of this project mirrors bin/configuration/framework of that one.
+        /// </summary>
+        public static string BuildOutput(string project, string framework, string file)
+        {
+            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            var root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
+            return Path.Combine(root, project, "bin", bin.Parent.Name, framework, file);
         }
 
         /// <summary>

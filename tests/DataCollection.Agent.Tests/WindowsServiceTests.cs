@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using DataCollection.Agent.Core.Contracts;
+using DataCollection.Agent.Core.Services;
+using DataCollection.Agent.Host.WindowsService;
+using Xunit;
+
+namespace DataCollection.Agent.Tests
+{
+    [Collection("backend")]
+    public class WindowsServiceTests
+    {
+        public WindowsServiceTests(BackendFixture backend)
+        {
+        }
+
+        [Fact]
+        public void StartedByMonoServiceItAnswersOnItsWcfEndpoint()
+        {
+            var exe = BackendFixture.BuildOutput("006_DataCollectionAgentHostWindowsSe", "net48", "DataCollection.Agent.Host.WindowsService.exe");
+            var address = new Uri(XDocument.Load(exe + ".config").Descendants("baseAddresses").Elements("add").Single().Attribute("baseAddress").Value);
+            var service = Process.Start(new ProcessStartInfo("mono-service", string.Format("--no-daemon -l:{0} -d:{1} {2}",
+                Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lock"), Path.GetDirectoryName(exe), exe)) { UseShellExecute = false });
+            try
+            {
+                BackendFixture.WaitForPort(address);
+                var factory = new ChannelFactory<IDataCollectionAgentService>(new BasicHttpBinding(), new EndpointAddress(address));
+                var client = factory.CreateChannel();
+
+                Assert.Equal(".Net Framework Data provider for Odbc", client.GetDataProviders()[".netodbc"]);
+                Assert.NotNull(client.GetDataSourceConfiguration());
+                factory.Close();
+            }
+            finally
+            {
+                // mono-service stops the service (OnStop) on SIGTERM.
+                Process.Start("kill", service.Id.ToString()).WaitForExit();
+                service.WaitForExit(10000);
+            }
+        }
+
+        private static Task<bool> Pass(DataCollectionWindowsService service, string name)
+        {
+            return (Task<bool>)typeof(DataCollectionWindowsService).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+        }
+
+        [Fact]
+        public async Task ScheduledPassImportsDueSourcesAndCreatesThenDownloadsDueExports()
+        {
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "datasources.xml"));
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "datasourceExports.xml"));
+            var agent = new DataCollectionAgentService();
+            var connection = "Data Source=" + BackendFixture.CreateDatabase(new object[] { 1, "oak", 10.0 }, new object[] { 2, "elm", 12.5 });
+            var due = new ZalroNorDataSourceConfigurationItem
+            {
+                DataSourceName = "due", TargetZalroNorCollection = "trees", DataProvider = "Mono.Data.Sqlite", ConnectionString = connection,
+                SelectStatement = "SELECT id, name, price FROM items", IndexFieldsAsSingleString = "id",
+                IsBackgroundUpdateable = true, UpdateFrequency = 1440, NextUpdateOn = DateTime.UtcNow.AddMinutes(-1)
+            };
+            var later = new ZalroNorDataSourceConfigurationItem
+            {
+                DataSourceName = "later", TargetZalroNorCollection = "shrubs", DataProvider = "Mono.Data.Sqlite", ConnectionString = connection,
+                SelectStatement = "SELECT id, name, price FROM items", IsBackgroundUpdateable = true, UpdateFrequency = 6, NextUpdateOn = DateTime.UtcNow.AddHours(1)
+            };
+            agent.AddOrUpdateDataSourceConfiguration(new List<ZalroNorDataSourceConfigurationItem> { due, later });
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            agent.AddOrUpdateDataSourceExportConfigurationItems(new List<DatasourceExportItem>
+            {
+                new DatasourceExportItem
+                {
+                    ReportName = "trees", ReportPath = "/reports/trees", JaspersoftExportOption = "csv", JaspersoftExportLocation = folder,
+                    IsBackgroundDownloadable = true, UpdateFrequency = 1440, DownloadStartOn = DateTime.MinValue, NextDownloadOn = DateTime.UtcNow.AddMinutes(-1)
+                }
+            });
+            var service = new DataCollectionWindowsService();
+
+            await Pass(service, "ProcessDatasourceImport");
+            await Pass(service, "ProcessDatasourceExport");
+            var created = agent.GetDatasourceExportConfigurationItems().Single();
+            await Pass(service, "ProcessDatasourceExport");
+
+            var items = agent.GetDataSourceConfiguration();
+            var imported = items.Single(i => i.DataSourceName == "due");
+            Assert.Equal(24, imported.UpdateFrequency);
+            Assert.InRange(imported.NextUpdateOn, DateTime.UtcNow.AddHours(23.9), DateTime.UtcNow.AddHours(24));
+            Assert.NotNull(imported.LastProcessedFileCRCCode);
+            Assert.Null(items.Single(i => i.DataSourceName == "later").LastProcessedFileCRCCode);
+            Assert.Equal(2, (await agent.GetDataSources()).Data.Single(d => d.Name == "trees").LastNumberOfItemsImported);
+
+            Assert.Equal(24, created.UpdateFrequency);
+            Assert.InRange(created.NextDownloadOn, DateTime.UtcNow.AddHours(23.9), DateTime.UtcNow.AddHours(24));
+            Assert.NotNull(created.DownloadBlobname);
+            Assert.Equal("id;name;price\n1;oak;10\n2;elm;12.5\n", File.ReadAllText(Path.Combine(folder, "trees.csv")));
+            Assert.NotEqual(DateTime.MinValue, agent.GetDatasourceExportConfigurationItems().Single().DownloadFinishedOn);
+        }
+    }
+}
