@@ -426,13 +426,17 @@ namespace DataCollection.Agent.Host.StandAloneImport.ViewModel
         {
             this.IsWorking = true;
 
-            // The typed tenant and key are written into the in-memory app settings before Connect,
-            // so the service reads the current values rather than those from the config file.
-            ConfigurationManager.AppSettings["DataCollection.Tenant.APIKey"] = this.TenantApiKey;
-            ConfigurationManager.AppSettings["DataCollection.Tenant"] = this.TenantName;
-
             try
             {
+                // The in-memory app settings are read-only, so the typed tenant and key are saved
+                // into the program's config file and its app settings are re-read before Connect;
+                // the service then reads the typed values.
+                Configuration MyConfiguration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                MyConfiguration.AppSettings.Settings["DataCollection.Tenant.APIKey"].Value = this.TenantApiKey;
+                MyConfiguration.AppSettings.Settings["DataCollection.Tenant"].Value = this.TenantName;
+                MyConfiguration.Save(ConfigurationSaveMode.Modified);
+                ConfigurationManager.RefreshSection("appSettings");
+
                 // Connect runs on the UI thread; only the data source query is moved to the
                 // background.
                 m_DataCollectionAgentService.Connect();
