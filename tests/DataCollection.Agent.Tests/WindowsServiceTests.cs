@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
+using System.ServiceModel.Configuration;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using DataCollection.Agent.Core.Contracts;
 using DataCollection.Agent.Core.Services;
 using DataCollection.Agent.Host.WindowsService;
+using DataCollection.Agent.Host.WpfApplication.ServiceReferenceDataCollectionAgentService;
 using Xunit;
 
 namespace DataCollection.Agent.Tests
@@ -22,7 +25,7 @@ namespace DataCollection.Agent.Tests
         }
 
         [Fact]
-        public void StartedByMonoServiceItAnswersOnItsWcfEndpoint()
+        public void StartedByMonoServiceItServesTheWpfApplicationsClient()
         {
             var exe = BackendFixture.BuildOutput("006_DataCollectionAgentHostWindowsSe", "net48", "DataCollection.Agent.Host.WindowsService.exe");
             var address = new Uri(XDocument.Load(exe + ".config").Descendants("baseAddresses").Elements("add").Single().Attribute("baseAddress").Value);
@@ -31,12 +34,31 @@ namespace DataCollection.Agent.Tests
             try
             {
                 BackendFixture.WaitForPort(address);
-                var factory = new ChannelFactory<IDataCollectionAgentService>(new BasicHttpBinding(), new EndpointAddress(address));
-                var client = factory.CreateChannel();
+                // The WpfApplication's own client, with the endpoint of its App.config; Mono cannot
+                // find the contract by its configuration name in an assembly that holds WPF types,
+                // so the endpoint is read here and handed to the client.
+                ServiceDomain.Run(() =>
+                {
+                    var endpoint = ((ClientSection)ConfigurationManager.GetSection("system.serviceModel/client")).Endpoints[0];
+                    Assert.Equal("ServiceReferenceDataCollectionAgentService.IDataCollectionAgentService", endpoint.Contract);
+                    using (var client = new DataCollectionAgentServiceClient(new BasicHttpBinding(endpoint.BindingConfiguration), new EndpointAddress(endpoint.Address)))
+                    {
+                        Assert.Equal(".Net Framework Data provider for Odbc", client.GetDataProviders()[".netodbc"]);
+                        Assert.Equal(new[] { "Save to file", "Seperator", "Enclose with quote" }, client.GetSaveExtensionParameters(client.GetSaveExtensions().Single()));
 
-                Assert.Equal(".Net Framework Data provider for Odbc", client.GetDataProviders()[".netodbc"]);
-                Assert.NotNull(client.GetDataSourceConfiguration());
-                factory.Close();
+                        var item = new ZalroNorDataSourceConfigurationItem { DataSourceName = "over the wire", TargetZalroNorCollection = "wire", IndexFieldsAsSingleString = "id" };
+                        client.AddOrUpdateDataSourceConfiguration(new List<ZalroNorDataSourceConfigurationItem> { item });
+                        Assert.Equal(new[] { "id" }, client.GetDataSourceConfiguration().Single(i => i.DataSourceId == item.DataSourceId).IndexedFields);
+                        Assert.True(client.RemoveDataSourceConfiguration(item.DataSourceId));
+
+                        var export = new DatasourceExportItem { ReportName = "wire", SaveExtension = "CalvoNix.CSV" };
+                        export.SaveExtensionParameters.Add(new SaveExtensionParameter { Name = "Seperator", Value = ";" });
+                        client.AddOrUpdateDataSourceExportConfigurationItems(new List<DatasourceExportItem> { export });
+                        var stored = client.GetDatasourceExportConfigurationItems().Single(i => i.DataSourceExportId == export.DataSourceExportId);
+                        Assert.Equal(";", stored.SaveExtensionParameters.Single(p => p.Name == "Seperator").Value);
+                        Assert.True(client.RemoveDatasourceExportConfigurationItem(export.DataSourceExportId));
+                    }
+                }, BackendFixture.BuildOutput("007_DataCollectionAgentHostWpfApplic", "net48", "DataCollection.Agent.Host.WpfApplication.exe.config"));
             }
             finally
             {

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace DataCollection.Agent.Host.WpfApplication.ViewModel
 {
