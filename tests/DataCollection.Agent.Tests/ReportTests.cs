@@ -138,16 +138,21 @@ namespace DataCollection.Agent.Tests
                 {
                     new SaveExtensionParameter { Name = "Save to file", Value = target },
                     new SaveExtensionParameter { Name = "Seperator", Value = "," },
-                    new SaveExtensionParameter { Name = "Enclose with quote", Value = "false" }
+                    new SaveExtensionParameter { Name = "Enclose with quote", Value = "true" }
                 };
                 service.CreateReportData(export).GetAwaiter().GetResult();
 
                 Assert.True(service.ProcessReportData(export).GetAwaiter().GetResult());
 
                 Assert.Equal("Download & postprocess completed.", export.LastResult);
-                // The ';' reader keeps a quoted field whole with its quotes, and ToCSV doubles quotes.
-                var nl = Environment.NewLine;
-                Assert.Equal("id,name,price" + nl + "1,bolt,0.1" + nl + "2,\"\"nut; small\"\",0.05" + nl + "3,\"\"washer \"\"\"\"M6\"\"\"\"\"\",0.02" + nl + nl, File.ReadAllText(target));
+                // The ';' reader keeps a quoted field whole with its quotes; ToCSV doubles quotes and
+                // encloses every value, but not the header.
+                var lines = File.ReadAllLines(target);
+                Assert.Equal("id,name,price", lines[0]);
+                Assert.Equal("\"1\",\"bolt\",\"0.1\"", lines[1]);
+                Assert.Equal("\"2\",\"\"\"nut; small\"\"\",\"0.05\"", lines[2]);
+                Assert.Equal("\"3\",\"\"\"washer \"\"\"\"M6\"\"\"\"\"\"\",\"0.02\"", lines[3]);
+                Assert.Equal(new[] { string.Empty }, lines.Skip(4));
             });
         }
     }
