@@ -197,14 +197,14 @@ api.MapPost("/DatasourceExport", (Dictionary<string, string> body, HttpRequest r
     // The report is stored through the write link that the caller hands in.
     Uri.TryCreate(body.GetValueOrDefault("sharedaccessstring"), UriKind.Absolute, out var link);
     var segments = link?.AbsolutePath.Trim('/').Split('/');
-    if (segments?.Length != 2 || segments[0] != "blob" ||
-        !LinkValid(new QueryCollection(QueryHelpers.ParseQuery(link.Query)), "w", Uri.UnescapeDataString(segments[1]), null))
+    var container = segments?.Length == 2 && segments[0] == "blob" ? Uri.UnescapeDataString(segments[1]) : null;
+    if (container == null || !LinkValid(new QueryCollection(QueryHelpers.ParseQuery(link.Query)), "w", container, null))
     {
         return Answer(null, 6, "The shared access string is not a valid write link.");
     }
 
     var requestId = Guid.NewGuid().ToString("N");
-    blobs[$"{Uri.UnescapeDataString(segments[1])}/{requestId}"] = content;
+    blobs[$"{container}/{requestId}"] = content;
     return Answer(new
     {
         status = "ready",

@@ -56,7 +56,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Sinks
 
     /// <summary>
     /// Appends each event as one line to a file; before writing, a file that has reached the roll
-    /// size, or was started before today's midnight, is moved to an archive name made of the file
+    /// size, or was last written before today's midnight, is moved to an archive name made of the file
     /// name and the time in the timestamp pattern.
     /// </summary>
     public class RollingFlatFileSink
@@ -65,14 +65,12 @@ namespace Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Sinks
         private readonly string m_FileName;
         private readonly long m_RollSizeBytes;
         private readonly string m_TimestampPattern;
-        private DateTime m_NextRoll;
 
         public RollingFlatFileSink(string fileName, int rollSizeKB, string timestampPattern)
         {
             m_FileName = Path.GetFullPath(fileName);
             m_RollSizeBytes = rollSizeKB * 1024L;
             m_TimestampPattern = timestampPattern;
-            m_NextRoll = DateTime.Today.AddDays(1);
         }
 
         public void Write(EventEntry entry)
@@ -80,8 +78,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Sinks
             lock (m_Lock)
             {
                 var file = new FileInfo(m_FileName);
-                if (file.Exists && (DateTime.Now >= m_NextRoll || file.LastWriteTime < DateTime.Today ||
-                    (m_RollSizeBytes > 0 && file.Length >= m_RollSizeBytes)))
+                if (file.Exists && (file.LastWriteTime < DateTime.Today || (m_RollSizeBytes > 0 && file.Length >= m_RollSizeBytes)))
                 {
                     Roll();
                 }
@@ -105,7 +102,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.SemanticLogging.Sinks
             }
 
             File.Move(m_FileName, archive);
-            m_NextRoll = DateTime.Today.AddDays(1);
         }
     }
 }
