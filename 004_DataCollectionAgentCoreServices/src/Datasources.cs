@@ -217,7 +217,7 @@ namespace DataCollection.Agent.Core.Services
             }
             else
             {
-                DataCollectionAgentEventSource.Log.DatasourceLoadError(MyGetDataTableResult.ErrorMessage);
+                DataCollectionAgentEventSource.Log.DatasourceLoadError(dataSourceItem.DataSourceName, MyGetDataTableResult.ErrorMessage);
                 MyResult.ErrorCode = MyGetDataTableResult.ErrorCode;
                 MyResult.ErrorMessage = MyGetDataTableResult.ErrorMessage;
                 MyResult.ErrorMessageExplain = MyGetDataTableResult.ErrorMessageExplain;

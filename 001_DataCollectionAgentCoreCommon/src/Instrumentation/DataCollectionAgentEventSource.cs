@@ -34,6 +34,15 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         {
             public const EventTask Page = (EventTask)1;
             public const EventTask DBQuery = (EventTask)2;
+            public const EventTask RefreshTimer = (EventTask)3;
+            public const EventTask DataSourceItemRefresh = (EventTask)4;
+            public const EventTask DataSourceItemProcessing = (EventTask)5;
+            public const EventTask DataSourceExportItemRefresh = (EventTask)6;
+            public const EventTask DataSourceExportItemProcessing = (EventTask)7;
+            public const EventTask DataSourceExportItemCreation = (EventTask)8;
+            public const EventTask Upload = (EventTask)9;
+            public const EventTask DataSourceNotChanged = (EventTask)10;
+            public const EventTask DataSourceEmpty = (EventTask)11;
         }
 
         public class Keywords
@@ -85,7 +94,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(100, Message = "Windows Service Refresh timer elapsed", Opcode = EventOpcode.Start,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.RefreshTimer, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void WindowsServiceRefreshTimerElapsed()
         {
             if (IsEnabled())
@@ -93,7 +102,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(101, Message = "DataSource Item {0}, required a refresh, initiating required actions", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceItemRefresh, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void WindowsServiceDataSourceItemRequiredRefresh(string dataSourceName)
         {
             if (IsEnabled())
@@ -101,7 +110,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(102, Message = "Starting processing of DataSource Item {0}", Opcode = EventOpcode.Start,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceItemProcessing, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void ProcessingOfDataSourceItemStarted(string dataSourceName)
         {
             if (IsEnabled())
@@ -109,7 +118,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(103, Message = "Finished processing of DataSource Item {0}, took {1} second(s)", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceItemProcessing, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void ProcessingOfDataSourceItemFinished(string dataSourceName, double secondsTook)
         {
             if (IsEnabled())
@@ -118,7 +127,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
 
 
         [Event(104, Message = "Report Item {0}, waiting for download, initiating required actions", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceExportItemRefresh, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void WindowsServiceDataSourceExportItemRequiredRefresh(string reportName)
         {
             if (IsEnabled())
@@ -126,7 +135,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(105, Message = "Starting processing of Report Item {0}", Opcode = EventOpcode.Start,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceExportItemProcessing, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void ProcessingOfDataSourceExportItemStarted(string reportName)
         {
             if (IsEnabled())
@@ -134,7 +143,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(106, Message = "Finished processing of Report Item {0}, took {1} second(s)", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceExportItemProcessing, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void ProcessingOfDataSourceExportItemFinished(string reportName, double secondsTook)
         {
             if (IsEnabled())
@@ -142,7 +151,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(107, Message = "Report Item {0}, creation requested", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceExportItemCreation, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void WindowsServiceDataSourceExportItemCreationRequested(string reportName)
         {
             if (IsEnabled())
@@ -150,7 +159,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(200, Message = "Starting uploading datasource item {0}, file {1} to blob storage container", Opcode = EventOpcode.Start,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.Upload, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void UploadingToBlobStorageStarted(string dataSourceName, string fileName)
         {
             if (IsEnabled())
@@ -161,7 +170,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         /// The message skips {1}; fileName is in the payload but not in the text.
         /// </summary>
         [Event(201, Message = "Finished uploading datasource item {0}, to blob storage container, took {2} second(s)", Opcode = EventOpcode.Stop,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.Upload, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void UploadingToBlobStorageFinished(string dataSourceName, string fileName, double secondsTook)
         {
             if (IsEnabled())
@@ -172,7 +181,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         /// The message shows only fileName and errorMessage; dataSourceName stays in the payload.
         /// </summary>
         [Event(202, Message = "Error during upload of file {0}, to blob storage container. Error : {1}", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Critical)]
+        Task = Tasks.Upload, Keywords = Keywords.Page, Level = EventLevel.Critical)]
         public void UploadingToBlobStorageFailure(string fileName, string errorMessage, string dataSourceName)
         {
             if (IsEnabled())
@@ -180,7 +189,7 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(203, Message = "The datasource {0} is not changed, skipping upload and processing", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceNotChanged, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void UploadingToBlobStorageDataSourceNotChanged(string dataSourceName)
         {
             if (IsEnabled())
@@ -188,38 +197,35 @@ namespace DataCollection.Agent.Core.Common.Instrumentation
         }
 
         [Event(204, Message = "Unable to load the datasource {0} it seems to be empty, skipping upload and processing", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        Task = Tasks.DataSourceEmpty, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void DatasourceIsEmpty(string dataSourceName)
         {
             if (IsEnabled())
                 WriteEvent(204, dataSourceName);
         }
 
-        [Event(205, Message = "Starting data load of datasource {0}", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        [Event(205, Message = "Starting data load of datasource {0}", Opcode = EventOpcode.Start,
+        Task = Tasks.DBQuery, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void DatasourceLoadStarted(string dataSourceName)
         {
             if (IsEnabled())
                 WriteEvent(205, dataSourceName);
         }
 
-        [Event(206, Message = "Finished loading of datasource {0}, took {1} seconds", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Informational)]
+        [Event(206, Message = "Finished loading of datasource {0}, took {1} seconds", Opcode = EventOpcode.Stop,
+        Task = Tasks.DBQuery, Keywords = Keywords.Page, Level = EventLevel.Informational)]
         public void DatasourceLoadFinished(string dataSourceName, double secondsTook)
         {
             if (IsEnabled())
                 WriteEvent(206, dataSourceName, secondsTook);
         }
 
-        /// <summary>
-        /// The parameter is inserted where the message expects a data source name.
-        /// </summary>
-        [Event(207, Message = "Error loading datasource {0}", Opcode = EventOpcode.Info,
-        Task = Tasks.Page, Keywords = Keywords.Page, Level = EventLevel.Error)]
-        public void DatasourceLoadError(string errorText)
+        [Event(207, Message = "Error loading datasource {0}. Error : {1}", Opcode = EventOpcode.Info,
+        Task = Tasks.DBQuery, Keywords = Keywords.Page, Level = EventLevel.Error)]
+        public void DatasourceLoadError(string dataSourceName, string errorText)
         {
             if (IsEnabled())
-                WriteEvent(207, errorText);
+                WriteEvent(207, dataSourceName, errorText);
         }
     }
 }
