@@ -21,8 +21,8 @@ namespace DataCollection.Agent.Core.Services
     public class BlobStorage
     {
         /// <summary>
-        /// Returns an empty string when the service reports a nonzero ErrorCode, so callers must
-        /// test for empty before using the result.
+        /// Returns an empty string when the service reports a nonzero ErrorCode or gives no answer,
+        /// so callers must test for empty before using the result.
         /// </summary>
         public async Task<string> GetSharedAccessString(string accessType, string blobName = "", int timeout = 30)
         {
@@ -42,7 +42,7 @@ namespace DataCollection.Agent.Core.Services
 
             ServiceResult<string> MyServiceResult =
                 JsonConvert.DeserializeObject<ServiceResult<string>>(await PresentationServiceHelper.Instance.Get(MyUri));
-            if (MyServiceResult.ErrorCode == 0)
+            if (MyServiceResult != null && MyServiceResult.ErrorCode == 0)
             {
                 MyResult = MyServiceResult.Data;
             }

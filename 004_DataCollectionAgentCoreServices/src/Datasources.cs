@@ -111,15 +111,15 @@ namespace DataCollection.Agent.Core.Services
 
             if (refreshDataSource || forceUpload)
             {
+                string MyLastProcessedFileCRCCode = dataSourceItem.LastProcessedFileCRCCode;
                 ServiceResult<bool> MyFileCreationResult = IsFileChanged(dataSourceItem, MyFilePath, refreshDataSource, forceUpload);
                 if (MyFileCreationResult.ErrorCode == 0)
                 {
                     if (MyFileCreationResult.Data)
                     {
                         ServiceResult<bool> MyItemUploadedResult = await this.IsItemUploaded(dataSourceItem, MyFilePath, MyFileName, refreshDataSource, forceUpload);
-                        // Upload success is accepted from either a zero error code or a true Data
-                        // value.
-                        if (MyItemUploadedResult.ErrorCode == 0 || MyItemUploadedResult.Data)
+                        // The upload succeeded only with a zero error code and a true Data value.
+                        if (MyItemUploadedResult.ErrorCode == 0 && MyItemUploadedResult.Data)
                         {
                             String MyCollectionName = ConfigurationManager.AppSettings["DataCollection.Tenant"];
                             MyResult = await this.AddDatasourceUpdateToPresentationService(dataSourceItem, MyCollectionName, MyFileName, forceUpload);
@@ -136,8 +136,13 @@ namespace DataCollection.Agent.Core.Services
                         MyResult = await this.AddDatasourceLastSyncedUpdateToPresentationService(dataSourceItem);
                     }
 
-                    // This saves the new fingerprint and NextUpdateOn even when the upload or
-                    // report failed, so an unchanged snapshot is not retried on the next run.
+                    // A failed upload or report keeps the previous fingerprint, so the next run
+                    // uploads the snapshot again; NextUpdateOn is saved either way.
+                    if (MyResult.ErrorCode != 0 || !MyResult.Data)
+                    {
+                        dataSourceItem.LastProcessedFileCRCCode = MyLastProcessedFileCRCCode;
+                    }
+
                     this.AddOrUpdateConfiguration(new List<ZalroNorDataSourceConfigurationItem> { dataSourceItem });
                 }
                 else
@@ -266,8 +271,8 @@ namespace DataCollection.Agent.Core.Services
                 }
                 else
                 {
-                    // A missing file is logged only, and the result is left at its defaults.
                     DataCollectionAgentEventSource.Log.Failure(string.Format("The file {0} cannot be found, unable to upload...", filePath));
+                    MyResult.SetError(-1, "Upload to blob storage failed", String.Format("File not found {0}", filePath));
                 }
             }
             else
@@ -306,8 +311,12 @@ namespace DataCollection.Agent.Core.Services
                 { "serviceVersion", MyAssemblyFileVersionInfo.FileVersion}
             });
 
-            // The response is not examined, so Data is true whenever the post does not throw.
-            await PresentationServiceHelper.Instance.Post("Datasource", MyData);
+            // A nonzero error code in the answer is passed on; an empty answer counts as accepted.
+            ServiceResult<bool> MyPostResult = JsonConvert.DeserializeObject<ServiceResult<bool>>(await PresentationServiceHelper.Instance.Post("Datasource", MyData));
+            if (MyPostResult != null && MyPostResult.ErrorCode != 0)
+            {
+                return MyPostResult;
+            }
 
             MyResult.Data = true;
 

@@ -185,6 +185,7 @@ namespace DataCollection.Agent.Core.Services
                     DataCollectionAgentEventSource.Log.Failure(MyResult);
                 }
 
+                MyCancellationTokenSource.Dispose();
                 if (MyHttpResponseMessage != null)
                 {
                     if (MyHttpResponseMessage.IsSuccessStatusCode)
@@ -194,6 +195,7 @@ namespace DataCollection.Agent.Core.Services
                     else
                     {
                         DataCollectionAgentEventSource.Log.Failure(string.Format("{0}: {1}", MyHttpResponseMessage.StatusCode, MyHttpResponseMessage.ReasonPhrase));
+                        MyHttpResponseMessage.Dispose();
                         throw new Exception(MyHttpResponseMessage.ReasonPhrase);
                     }
                 }
@@ -209,8 +211,7 @@ namespace DataCollection.Agent.Core.Services
 
         /// <summary>
         /// Unlike Get, this has no timeout token and no exception handling, so transport errors
-        /// propagate. Blocking on .Result can deadlock when called from a context that has a
-        /// synchronization context.
+        /// propagate.
         /// </summary>
         public async Task<string> Post(string urlPart, string body)
         {
@@ -226,7 +227,7 @@ namespace DataCollection.Agent.Core.Services
                     content = new StringContent(body, Encoding.UTF8, "application/json");
                 }
 
-                HttpResponseMessage response = m_Client.PostAsync(MyPresentationServiceUrl, content).Result;
+                HttpResponseMessage response = await m_Client.PostAsync(MyPresentationServiceUrl, content);
                 if (response.IsSuccessStatusCode)
                 {
                     MyResult = await response.Content.ReadAsStringAsync();
@@ -234,6 +235,7 @@ namespace DataCollection.Agent.Core.Services
                 else
                 {
                     DataCollectionAgentEventSource.Log.Failure(string.Format("{0}: {1}", response.StatusCode, response.ReasonPhrase));
+                    response.Dispose();
                     throw new Exception(response.ReasonPhrase);
                 }
             }
@@ -262,7 +264,7 @@ namespace DataCollection.Agent.Core.Services
                     content = new StringContent(body, Encoding.UTF8, "application/json");
                 }
 
-                HttpResponseMessage response = m_Client.PutAsync(MyPresentationServiceUrl, content).Result;
+                HttpResponseMessage response = await m_Client.PutAsync(MyPresentationServiceUrl, content);
                 if (response.IsSuccessStatusCode)
                 {
                     MyResult = await response.Content.ReadAsStringAsync();
@@ -270,6 +272,7 @@ namespace DataCollection.Agent.Core.Services
                 else
                 {
                     DataCollectionAgentEventSource.Log.Failure(string.Format("{0}: {1}", response.StatusCode, response.ReasonPhrase));
+                    response.Dispose();
                     throw new Exception(response.ReasonPhrase);
                 }
             }
@@ -299,7 +302,7 @@ namespace DataCollection.Agent.Core.Services
                     content = new StringContent(body, Encoding.UTF8, "application/json");
                 }
 
-                HttpResponseMessage response = m_Client.PatchAsync(MyPresentationServiceUrl, content).Result;
+                HttpResponseMessage response = await m_Client.PatchAsync(MyPresentationServiceUrl, content);
                 if (response.IsSuccessStatusCode)
                 {
                     MyResult = await response.Content.ReadAsStringAsync();
@@ -307,6 +310,7 @@ namespace DataCollection.Agent.Core.Services
                 else
                 {
                     DataCollectionAgentEventSource.Log.Failure(string.Format("{0}: {1}", response.StatusCode, response.ReasonPhrase));
+                    response.Dispose();
                     throw new Exception(response.ReasonPhrase);
                 }
             }

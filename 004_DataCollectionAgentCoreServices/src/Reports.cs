@@ -97,8 +97,9 @@ namespace DataCollection.Agent.Core.Services
 
             PresentationServiceHelper MyPresentationServiceHelper = PresentationServiceHelper.Instance;
             string MyReponse = await MyPresentationServiceHelper.Post("DatasourceExport", ContentAsString);
+            // An empty answer deserializes to null and leaves the item as it was.
             var MyServiceResult = JsonConvert.DeserializeObject<ServiceResult<ReportCreationInformation>>(MyReponse);
-            if (MyServiceResult.ErrorCode == 0)
+            if (MyServiceResult != null && MyServiceResult.ErrorCode == 0)
             {
                 // RequestId becomes the blob name that ProcessReportData later downloads.
                 // DownloadFinishedOn is reset to MinValue to mark the download as pending.
@@ -140,6 +141,7 @@ namespace DataCollection.Agent.Core.Services
                 {
                     SaveAsIs(datasourceExportItem, MyBlobStorageResult.Data);
                 }
+                MyBlobStorageResult.Data.Dispose();
                 MyResult = true;
             }
             else
@@ -207,11 +209,6 @@ namespace DataCollection.Agent.Core.Services
                 //Convert stream to datatable
                 DataCollectionAgentEventSource.Log.Informational(string.Format("Postprocessing result using extension {0}", datasourceExportItem.SaveExtension));
 
-                StreamReader MyStreamReader = new StreamReader(data);
-                // Parsing happens outside the try block, so malformed data throws to the caller
-                // instead of being recorded in LastResult.
-                DataTable MyTable = GetDataTable(MyStreamReader);
-
                 SaveExtensions MyExtensions = new SaveExtensions();
                 List<KeyValuePair<string, string>> MyParameters = new List<KeyValuePair<string, string>>();
                 if (datasourceExportItem.SaveExtensionParameters != null && datasourceExportItem.SaveExtensionParameters.Count > 0)
@@ -224,6 +221,10 @@ namespace DataCollection.Agent.Core.Services
 
                 try
                 {
+                    // Malformed data is recorded in LastResult like a failing save.
+                    StreamReader MyStreamReader = new StreamReader(data);
+                    DataTable MyTable = GetDataTable(MyStreamReader);
+
                     // An unknown extension name silently does nothing, yet is still marked
                     // completed.
                     MyExtensions.ExecuteSave(datasourceExportItem.SaveExtension, MyTable, MyParameters);

@@ -75,6 +75,8 @@ namespace DataCollection.Agent.Core.Services
                 }
             }
 
+            MyExtensionContainer.Dispose();
+            MyExtensionCatalog.Dispose();
             return result;
         }
 
@@ -103,6 +105,8 @@ namespace DataCollection.Agent.Core.Services
                 }
             }
 
+            MyExtensionContainer.Dispose();
+            MyExtensionCatalog.Dispose();
             return result;
         }
 

@@ -89,6 +89,25 @@ namespace DataCollection.Agent.Tests
         }
 
         [Fact]
+        public async Task FailedUploadKeepsTheOldFingerprintSoTheNextRunUploads()
+        {
+            var item = Item("elms", "id", new object[] { 1, "elm", 5.0 });
+            m_Backend.Dispose();
+            try
+            {
+                Assert.NotEqual(0, (await m_Service.ProcessDataSourceItem(item, false)).ErrorCode);
+            }
+            finally
+            {
+                m_Backend.Start(ConfigurationManager.AppSettings["DataCollection.Tenant.APIKey"]);
+            }
+
+            Assert.Null(m_Service.GetDataSourceConfiguration().Single(i => i.DataSourceId == item.DataSourceId).LastProcessedFileCRCCode);
+            Assert.Equal(0, (await m_Service.ProcessDataSourceItem(item, false)).ErrorCode);
+            Assert.Equal(1, (await Listed("elms")).LastNumberOfItemsImported);
+        }
+
+        [Fact]
         public async Task FailingQueryOrMissingIndexFieldIsReportedAndNothingIsUploaded()
         {
             var badQuery = Item("broken", "id", new object[] { 1, "fig", 1.0 });

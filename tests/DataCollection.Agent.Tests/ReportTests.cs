@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using DataCollection.Agent.Core.Contracts;
 using DataCollection.Agent.Core.Services;
 using Xunit;
@@ -91,6 +92,28 @@ namespace DataCollection.Agent.Tests
             Assert.Equal(export.DownloadBlobname, m_Service.GetDatasourceExportConfigurationItems().Single(i => i.DataSourceExportId == export.DataSourceExportId).DownloadBlobname);
             Assert.Null(unknown.DownloadBlobname);
             Assert.DoesNotContain(m_Service.GetDatasourceExportConfigurationItems(), i => i.DataSourceExportId == unknown.DataSourceExportId);
+        }
+
+        [Fact]
+        public void CreationWithoutABackendConnectionLeavesTheItemAsItWas()
+        {
+            // A proxy address that cannot be parsed leaves the backend unconnected, so its calls answer empty.
+            var config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            config.Root.Element("appSettings").Add(
+                new XElement("add", new XAttribute("key", "PresentationServiceUseProxy"), new XAttribute("value", "true")),
+                new XElement("add", new XAttribute("key", "PresentationServiceProxyAddress"), new XAttribute("value", "proxy host")));
+            var file = Path.GetTempFileName();
+            config.Save(file);
+
+            ServiceDomain.Run(() =>
+            {
+                var export = Export("csv", NewFolder());
+
+                var created = new DataCollectionAgentService().CreateReportData(export).GetAwaiter().GetResult();
+
+                Assert.Null(created.DownloadBlobname);
+                Assert.Null(created.LastResult);
+            }, file);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -9,8 +10,8 @@ namespace DataCollection.Agent.Core.Services.Extensions
         public static async Task<HttpResponseMessage> PatchAsync(this HttpClient httpClient, Uri requestUri, HttpContent httpContent)
         {
             var method = new HttpMethod("PATCH");
-            // This empty response is returned when the request is canceled or times out, so
-            // callers see a default status rather than an exception.
+            // This response is returned with 408 Request Timeout when the request is canceled or
+            // times out, so callers see a failure status rather than an exception.
             HttpResponseMessage response = new HttpResponseMessage();
 
             var request = new HttpRequestMessage(method, requestUri)
@@ -24,6 +25,7 @@ namespace DataCollection.Agent.Core.Services.Extensions
             }
             catch (TaskCanceledException)
             {
+                response.StatusCode = HttpStatusCode.RequestTimeout;
             }
             return response;
         }
