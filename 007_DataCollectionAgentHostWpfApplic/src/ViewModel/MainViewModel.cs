@@ -427,12 +427,11 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
                     foreach (SaveExtensionParameter MySaveExtensionParameter in m_SaveExtensionParameterCache[m_SelectedSaveExtension])
                     {
                         // Parameters are matched by name, so values an item already holds are
-                        // never overwritten or duplicated. The cached instances themselves are
-                        // added, so two items that pick the same extension share the same
-                        // parameter objects.
+                        // never overwritten or duplicated. Each item gets its own copy, so two items
+                        // that pick the same extension keep their own values.
                         if (!SelectedDataSourceExportItem.SaveExtensionParameters.Any(x => x.Name == MySaveExtensionParameter.Name))
                         {
-                            SelectedDataSourceExportItem.SaveExtensionParameters.Add(MySaveExtensionParameter);
+                            SelectedDataSourceExportItem.SaveExtensionParameters.Add(new SaveExtensionParameter { Name = MySaveExtensionParameter.Name, Value = MySaveExtensionParameter.Value });
                         }
                     }
                 }
@@ -657,36 +656,37 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
 
             bool MyValidationResult = true;
             List<String> MyValidationErrors = new List<String>();
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-            // First, validate all items before saving
-            foreach (ZalroNorDataSourceConfigurationItem MyDataSourceConfigurationItem in DataSourceConfigurationItems)
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
             {
-                if (!MyDataSourceConfigurationItem.IsCollectionNameValid)
+                // First, validate all items before saving
+                foreach (ZalroNorDataSourceConfigurationItem MyDataSourceConfigurationItem in DataSourceConfigurationItems)
                 {
-                    MyValidationErrors.Add(MyDataSourceConfigurationItem.DataSourceName);
-                    MyValidationResult = false;
+                    if (!MyDataSourceConfigurationItem.IsCollectionNameValid)
+                    {
+                        MyValidationErrors.Add(MyDataSourceConfigurationItem.DataSourceName);
+                        MyValidationResult = false;
+                    }
                 }
-            }
 
-            if (MyValidationResult)
-            {
+                if (MyValidationResult)
+                {
 
-                try
-                {
-                    // The whole list is sent in one call. The service is expected to add new items
-                    // and update existing ones.
-                    await MyDataCollectionAgentService.AddOrUpdateDataSourceConfigurationAsync(DataSourceConfigurationItems.ToList<ZalroNorDataSourceConfigurationItem>());
-                    MyResult = true;
+                    try
+                    {
+                        // The whole list is sent in one call. The service is expected to add new items
+                        // and update existing ones.
+                        await MyDataCollectionAgentService.AddOrUpdateDataSourceConfigurationAsync(DataSourceConfigurationItems.ToList<ZalroNorDataSourceConfigurationItem>());
+                        MyResult = true;
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
-                catch (Exception e)
+                else
                 {
-                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show($"There are validation errors in items : {String.Join(", ",MyValidationErrors)}.\nPlease solve and try to save again.", "Datasource errors", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-            }
-            else
-            {
-                MessageBox.Show($"There are validation errors in items : {String.Join(", ",MyValidationErrors)}.\nPlease solve and try to save again.", "Datasource errors", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             return MyResult;
@@ -701,20 +701,21 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
             if (SelectedZalroNorDataSourceConfigurationItem != null)
             {
                 ServiceResult<bool> MySyncServiceResult = new ServiceResult<bool>();
-                DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-                MessageBox.Show("Upload of the selected datasource is initiated, please wait...", "Datasource upload", MessageBoxButton.OK, MessageBoxImage.Information);
-
-                try
+                using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
                 {
-                    // The second argument is passed as true. If the call throws, the default
-                    // ServiceResult is kept, and its ErrorCode decides which message follows the
-                    // error box.
-                    MySyncServiceResult = await MyDataCollectionAgentService.ProcessDataSourceItemAsync(SelectedZalroNorDataSourceConfigurationItem, true);
-                }
-                catch (Exception e)
-                {
-                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("Upload of the selected datasource is initiated, please wait...", "Datasource upload", MessageBoxButton.OK, MessageBoxImage.Information);
+
+                    try
+                    {
+                        // The second argument is passed as true. If the call throws, the error box is
+                        // the only message.
+                        MySyncServiceResult = await MyDataCollectionAgentService.ProcessDataSourceItemAsync(SelectedZalroNorDataSourceConfigurationItem, true);
+                    }
+                    catch (Exception e)
+                    {
+                        MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                 }
 
                 if (MySyncServiceResult.ErrorCode != 0)
@@ -729,8 +730,17 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
         /// </summary>
         private async void LoadMachineDataProviders()
         {
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-            DataProvidersAvailable = await MyDataCollectionAgentService.GetDataProvidersAsync();
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
+            {
+                try
+                {
+                    DataProvidersAvailable = await MyDataCollectionAgentService.GetDataProvidersAsync();
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+            }
         }
 
         /// <summary>
@@ -769,17 +779,18 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
         public async void RemoveDataSourceItem()
         {
             bool MyRemoveResult = false;
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-            try
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
             {
-                // The item is removed on the service by its id. The local list only drops it when
-                // the service reports success.
-                MyRemoveResult = await MyDataCollectionAgentService.RemoveDataSourceConfigurationAsync(SelectedZalroNorDataSourceConfigurationItem.DataSourceId);
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                try
+                {
+                    // The item is removed on the service by its id. The local list only drops it when
+                    // the service reports success.
+                    MyRemoveResult = await MyDataCollectionAgentService.RemoveDataSourceConfigurationAsync(SelectedZalroNorDataSourceConfigurationItem.DataSourceId);
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             if (MyRemoveResult)
@@ -799,19 +810,21 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
         {
             IsWorking = true;
             ServiceResult<DataTable> MyPreviewServiceResult = new ServiceResult<DataTable>();
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-            try
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
             {
-                MyPreviewServiceResult = await MyDataCollectionAgentService.GetPreviewDataAsync(SelectedZalroNorDataSourceConfigurationItem);
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                try
+                {
+                    MyPreviewServiceResult = await MyDataCollectionAgentService.GetPreviewDataAsync(SelectedZalroNorDataSourceConfigurationItem);
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    // The error box is the only message; no preview is shown.
+                    IsWorking = false;
+                    return;
+                }
             }
 
-            // If the call threw, the default ServiceResult is used here. Whether Data is then null
-            // decides what happens on the next lines.
             if (MyPreviewServiceResult.ErrorCode == 0)
             {
                 PreviewData = MyPreviewServiceResult.Data;
@@ -880,16 +893,17 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
         private async Task<bool> SaveDataSourceExportItems()
         {
             bool MyResult = false;
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-            try
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
             {
-                await MyDataCollectionAgentService.AddOrUpdateDataSourceExportConfigurationItemsAsync(DatasourceExportItems.ToList<DatasourceExportItem>());
-                MyResult = true;
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                try
+                {
+                    await MyDataCollectionAgentService.AddOrUpdateDataSourceExportConfigurationItemsAsync(DatasourceExportItems.ToList<DatasourceExportItem>());
+                    MyResult = true;
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             return MyResult;
@@ -1009,38 +1023,39 @@ namespace DataCollection.Agent.Host.WpfApplication.ViewModel
         /// </summary>
         private async void DatasourceExportSync()
         {
-            DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient();
-
-            MessageBox.Show("Download of the export is initiated, please wait...", "Report download", MessageBoxButton.OK, MessageBoxImage.Information);
-
-            try
+            using (DataCollectionAgentServiceClient MyDataCollectionAgentService = new DataCollectionAgentServiceClient())
             {
+                MessageBox.Show("Download of the export is initiated, please wait...", "Report download", MessageBoxButton.OK, MessageBoxImage.Information);
 
-                var MyExportResult = await MyDataCollectionAgentService.CreateReportDataAsync(SelectedDataSourceExportItem);
-                // The report is created once and then processed. A false result means the data is
-                // not ready yet.
-                bool MyCreateReportResult = await MyDataCollectionAgentService.ProcessReportDataAsync(MyExportResult);
-
-                int MyTryTimes = 1;
-                // There are at most 10 process attempts (the first plus 9 retries), 5 seconds
-                // apart, so the wait before giving up is about 45 seconds.
-                while (!MyCreateReportResult && MyTryTimes < 10)
+                try
                 {
-                    await Task.Delay(5000);
-                    System.Console.WriteLine("Check if export data is available... try ({0})", MyTryTimes);
-                    MyCreateReportResult = await MyDataCollectionAgentService.ProcessReportDataAsync(MyExportResult);
-                    MyTryTimes++;
+
+                    var MyExportResult = await MyDataCollectionAgentService.CreateReportDataAsync(SelectedDataSourceExportItem);
+                    // The report is created once and then processed. A false result means the data is
+                    // not ready yet.
+                    bool MyCreateReportResult = await MyDataCollectionAgentService.ProcessReportDataAsync(MyExportResult);
+
+                    int MyTryTimes = 1;
+                    // There are at most 10 process attempts (the first plus 9 retries), 5 seconds
+                    // apart, so the wait before giving up is about 45 seconds.
+                    while (!MyCreateReportResult && MyTryTimes < 10)
+                    {
+                        await Task.Delay(5000);
+                        System.Console.WriteLine("Check if export data is available... try ({0})", MyTryTimes);
+                        MyCreateReportResult = await MyDataCollectionAgentService.ProcessReportDataAsync(MyExportResult);
+                        MyTryTimes++;
+                    }
+
+                    if (MyCreateReportResult)
+                        MessageBox.Show("Download completed...", "Report download", MessageBoxButton.OK, MessageBoxImage.Information);
+                    else
+                        MessageBox.Show("Unable to download report data, please check the log file...", "Report download", MessageBoxButton.OK, MessageBoxImage.Error);
+
                 }
-
-                if (MyCreateReportResult)
-                    MessageBox.Show("Download completed...", "Report download", MessageBoxButton.OK, MessageBoxImage.Information);
-                else
-                    MessageBox.Show("Unable to download report data, please check the log file...", "Report download", MessageBoxButton.OK, MessageBoxImage.Error);
-
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(string.Format("Unable to download report data. Error {0}", e.Message), "Report download", MessageBoxButton.OK, MessageBoxImage.Error);
+                catch (Exception e)
+                {
+                    MessageBox.Show(string.Format("Unable to download report data. Error {0}", e.Message), "Report download", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
     }
