@@ -561,7 +561,19 @@ namespace DataCollection.Agent.Host.StandAloneImport.ViewModel
             {
                 this.IsWorking = true;
 
-                var result = await m_DataCollectionAgentService.ProcessDataSourceItem(this.DatasourceConfiguration.Object, true);
+                ServiceResult<bool> result = null;
+                try
+                {
+                    result = await m_DataCollectionAgentService.ProcessDataSourceItem(this.DatasourceConfiguration.Object, true);
+                }
+                catch (Exception ex)
+                {
+                    // A thrown exception is mapped to error code 8, as in the preview, so the
+                    // error branch below reports it.
+                    result = new ServiceResult<bool>();
+                    result.ErrorCode = 8;
+                    result.ErrorMessage = ex.Message;
+                }
 
                 if (result.ErrorCode != 0)
                 {
@@ -575,8 +587,6 @@ namespace DataCollection.Agent.Host.StandAloneImport.ViewModel
                     MessageBox.Show(error, "Error importing data", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                // IsWorking is only cleared when the awaited call returns; an exception leaves it
-                // true.
                 this.IsWorking = false;
             }
             else
