@@ -239,7 +239,7 @@ namespace DataCollection.Agent.Host.WindowsService
         }
 
         /// <summary>
-        /// Only the WCF host is closed here; the refresh timer keeps its state.
+        /// Closes the WCF host and stops the refresh timer; OnStart opens and sets new ones.
         /// </summary>
         protected override void OnStop()
         {
@@ -249,6 +249,12 @@ namespace DataCollection.Agent.Host.WindowsService
             {
                 m_ServiceHost.Close();
                 m_ServiceHost = null;
+            }
+
+            if (m_RefreshTimer != null)
+            {
+                m_RefreshTimer.Dispose();
+                m_RefreshTimer = null;
             }
         }
 
