@@ -128,10 +128,9 @@ namespace DataCollection.Agent.Core.Contracts
             set
             {
                 m_IndexedFields = value;
-                // The event name "UniqueFields" is not this property's name, so bindings to
-                // IndexedFields or IndexFieldsAsSingleString get no change notice from this
-                // setter; only the checkbox state below is refreshed.
-                NotifyPropertyChanged("UniqueFields");
+                // The joined text changes with the list, so bindings to both are told.
+                NotifyPropertyChanged("IndexedFields");
+                NotifyPropertyChanged("IndexFieldsAsSingleString");
 
                 // Must follow the assignment: the check reads IndexFieldsAsSingleString, which
                 // joins the new list.
