@@ -52,10 +52,16 @@ namespace DataCollection.Agent.Core.Extensibility.CSV
             {
                 string csv = this.ConvertDatasourceCollectionToCSVString(data, Seperator, EncloseWithQuotes);
                 StreamWriter writer = new StreamWriter(this.SaveLocation);
-                // The text already ends with a newline after the last row, so WriteLine leaves an
-                // empty line at the end of the file.
-                writer.WriteLine(csv);
-                writer.Close();
+                try
+                {
+                    // The text already ends with a newline after the last row, so WriteLine leaves
+                    // an empty line at the end of the file.
+                    writer.WriteLine(csv);
+                }
+                finally
+                {
+                    writer.Close();
+                }
                 success = true;
             }
 
@@ -134,11 +140,13 @@ namespace DataCollection.Agent.Core.Extensibility.CSV
 
                     // A DBNull value becomes an empty field.
                     string value = dataRow[index].ToString();
-                    // Quotes are doubled whether or not the value is enclosed, so a value of a"b
-                    // is written as a""b, or as "a""b" when enclosing.
+                    // Quotes are doubled, and a value holding a quote, the separator or a line
+                    // break is always enclosed, so a value of a"b is written as "a""b".
+                    bool mustEnclose = value.Contains("\"") || value.Contains("\n") || value.Contains("\r") ||
+                        (!string.IsNullOrEmpty(seperator) && value.Contains(seperator));
                     value = value.Replace("\"", "\"\"");
                     // This reads the property rather than the encloseWithQuotes argument.
-                    if (this.EncloseWithQuotes)
+                    if (this.EncloseWithQuotes || mustEnclose)
                     {
                         value = "\"" + value + "\"";
                     }
