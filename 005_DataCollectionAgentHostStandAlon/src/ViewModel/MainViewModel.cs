@@ -571,8 +571,7 @@ namespace DataCollection.Agent.Host.StandAloneImport.ViewModel
                     // A thrown exception is mapped to error code 8, as in the preview, so the
                     // error branch below reports it.
                     result = new ServiceResult<bool>();
-                    result.ErrorCode = 8;
-                    result.ErrorMessage = ex.Message;
+                    result.SetError(8, ex.Message);
                 }
 
                 if (result.ErrorCode != 0)
