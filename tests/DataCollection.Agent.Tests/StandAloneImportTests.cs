@@ -15,7 +15,7 @@ namespace DataCollection.Agent.Tests
             var broken = Path.GetTempFileName();
             File.WriteAllText(broken, "{ \"items\": [ ");
 
-            var templates = new DatasourceTemplates().Load(BackendFixture.BuildOutput("005_DataCollectionAgentHostStandAlon", "net48", "templates.json"));
+            var templates = new DatasourceTemplates().Load(BackendFixture.BuildOutput("DataCollection.Agent.Host.StandAloneImport", "net48", "templates.json"));
 
             Assert.Equal(new[] { "Mono.Data.Sqlite", ".netodbc" }, templates.Items.Select(i => i.ProviderName));
             Assert.All(templates.Items, i => Assert.StartsWith("SELECT", i.SelectStatement));

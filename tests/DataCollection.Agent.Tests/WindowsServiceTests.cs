@@ -27,7 +27,7 @@ namespace DataCollection.Agent.Tests
         [Fact]
         public void StartedByMonoServiceItServesTheWpfApplicationsClient()
         {
-            var exe = BackendFixture.BuildOutput("006_DataCollectionAgentHostWindowsSe", "net48", "DataCollection.Agent.Host.WindowsService.exe");
+            var exe = BackendFixture.BuildOutput("DataCollection.Agent.Host.WindowsService", "net48", "DataCollection.Agent.Host.WindowsService.exe");
             var address = new Uri(XDocument.Load(exe + ".config").Descendants("baseAddresses").Elements("add").Single().Attribute("baseAddress").Value);
             var service = Process.Start(new ProcessStartInfo("mono-service", string.Format("--no-daemon -l:{0} -d:{1} {2}",
                 Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lock"), Path.GetDirectoryName(exe), exe)) { UseShellExecute = false });
@@ -58,7 +58,7 @@ namespace DataCollection.Agent.Tests
                         Assert.Equal(";", stored.SaveExtensionParameters.Single(p => p.Name == "Seperator").Value);
                         Assert.True(client.RemoveDatasourceExportConfigurationItem(export.DataSourceExportId));
                     }
-                }, BackendFixture.BuildOutput("007_DataCollectionAgentHostWpfApplic", "net48", "DataCollection.Agent.Host.WpfApplication.exe.config"));
+                }, BackendFixture.BuildOutput("DataCollection.Agent.Host.WpfApplication", "net48", "DataCollection.Agent.Host.WpfApplication.exe.config"));
             }
             finally
             {
