@@ -135,7 +135,7 @@ namespace DataCollection.Agent.Core.Services
                     // succeeds, and Latest takes the most recently staged block under each id.
                     string MyCommitBlockListQuery = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><BlockList>{0}</BlockList>";
 
-                    string MyCommitBlockList = new StringBuilder().ToString();
+                    string MyCommitBlockList = string.Empty;
                     foreach (string MyItem in MyBlockList)
                     {
                         // For an empty file no blocks are staged, so an empty list is committed.

@@ -75,24 +75,19 @@ namespace DataCollection.Agent.Core.Services
 
         public async Task<HttpResponseMessage> PutByteArrayContent(String url, ByteArrayContent byteArrayContent)
         {
-            // This placeholder is always overwritten; network failures surface as exceptions from
-            // PutAsync rather than as this status.
-            HttpResponseMessage MyHttpResponseMessage = new HttpResponseMessage(HttpStatusCode.ExpectationFailed);
-
             Uri MyUri = new Uri(url);
 
-            MyHttpResponseMessage = await m_Client.PutAsync(MyUri, byteArrayContent);
+            // Network failures surface as exceptions from PutAsync, not as a status.
+            HttpResponseMessage MyHttpResponseMessage = await m_Client.PutAsync(MyUri, byteArrayContent);
 
             return MyHttpResponseMessage;
         }
 
         public async Task<HttpResponseMessage> Get(String url)
         {
-            HttpResponseMessage MyHttpResponseMessage = new HttpResponseMessage(HttpStatusCode.ExpectationFailed);
-
             Uri MyUri = new Uri(url);
 
-            MyHttpResponseMessage = await m_Client.GetAsync(MyUri);
+            HttpResponseMessage MyHttpResponseMessage = await m_Client.GetAsync(MyUri);
 
             return MyHttpResponseMessage;
         }

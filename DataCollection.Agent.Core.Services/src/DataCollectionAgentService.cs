@@ -103,14 +103,12 @@ namespace DataCollection.Agent.Core.Services
         /// </summary>
         public bool RemoveDatasourceExportConfigurationItem(Guid datasourceExportConfigurationId)
         {
-            ServiceResult<List<ReportItem>> MyServiceResult = new ServiceResult<List<ReportItem>>();
             Reports MyReports = new Reports();
             return MyReports.RemoveConfiguration(datasourceExportConfigurationId);
         }
 
         public async Task<ServiceResult<List<ReportItem>>> GetReports()
         {
-            ServiceResult<List<ReportItem>> MyServiceResult = new ServiceResult<List<ReportItem>>();
             Reports MyReports = new Reports();
             return await MyReports.GetReports();
         }
@@ -120,14 +118,12 @@ namespace DataCollection.Agent.Core.Services
         /// </summary>
         public async Task<DatasourceExportItem> CreateReportData(DatasourceExportItem datasourceExportItem)
         {
-            ServiceResult<List<ReportItem>> MyServiceResult = new ServiceResult<List<ReportItem>>();
             Reports MyReports = new Reports();
             return await MyReports.InitiateReportDataCreation(datasourceExportItem);
         }
 
         public async Task<bool> ProcessReportData(DatasourceExportItem datasourceExportItem)
         {
-            ServiceResult<List<ReportItem>> MyServiceResult = new ServiceResult<List<ReportItem>>();
             Reports MyReports = new Reports();
             return await MyReports.ProcessReportData(datasourceExportItem);
         }

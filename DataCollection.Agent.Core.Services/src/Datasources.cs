@@ -89,8 +89,6 @@ namespace DataCollection.Agent.Core.Services
 
         public async Task<ServiceResult<List<DatasourceItem>>> GetItems()
         {
-            ServiceResult<List<DatasourceItem>> MyResult = new ServiceResult<List<DatasourceItem>>();
-
             return JsonConvert.DeserializeObject<ServiceResult<List<DatasourceItem>>>(await PresentationServiceHelper.Instance.Get("Datasource"));
         }
 
@@ -245,10 +243,8 @@ namespace DataCollection.Agent.Core.Services
             var MyStopWatch = new Stopwatch();
             MyStopWatch.Start();
 
-            string MySharedAccessKeyString = string.Empty;
-
             BlobStorage MyBlobStorage = new BlobStorage();
-            MySharedAccessKeyString = await MyBlobStorage.GetSharedAccessString("write");
+            string MySharedAccessKeyString = await MyBlobStorage.GetSharedAccessString("write");
             if (!string.IsNullOrEmpty(MySharedAccessKeyString))
             {
                 if (File.Exists(filePath))

@@ -72,8 +72,6 @@ namespace DataCollection.Agent.Core.Services
 
         public async Task<ServiceResult<List<ReportItem>>> GetReports()
         {
-            ServiceResult<List<ReportItem>> MyResult = new ServiceResult<List<ReportItem>>();
-
             PresentationServiceHelper MyPresentationServiceHelper = PresentationServiceHelper.Instance;
             string MyReponse = await MyPresentationServiceHelper.Get("DatasourceExport");
 

@@ -32,7 +32,7 @@ namespace DataCollection.Agent.Core.Services
             MyExtensionCatalog.Catalogs.Add(new DirectoryCatalog(m_ExtensionsLocation));
             foreach (ComposablePartCatalog availableExtensions in MyExtensionCatalog.Catalogs)
             {
-                foreach (ComposablePartDefinition partDef in ((DirectoryCatalog)availableExtensions).Parts)
+                foreach (ComposablePartDefinition partDef in availableExtensions.Parts)
                 {
                     foreach (ExportDefinition export in partDef.ExportDefinitions)
                     {

@@ -97,8 +97,8 @@ namespace DataCollection.Agent.Host.WindowsService
             DataCollectionAgentEventSource.Log.WindowsServiceRefreshTimerElapsed(); 
 
             // Imports run to completion before exports begin. Both results are ignored.
-            bool MyImportProcessResult = await ProcessDatasourceImport();
-            bool MyExportProcessResult = await ProcessDatasourceExport();
+            await ProcessDatasourceImport();
+            await ProcessDatasourceExport();
         }
 
         /// <summary>
@@ -110,8 +110,7 @@ namespace DataCollection.Agent.Host.WindowsService
             bool MyResult = false;
 
             DataCollectionAgentService MyDataCollectionService = new DataCollectionAgentService();
-            List<ZalroNorDataSourceConfigurationItem> MyItems = null;
-            MyItems = MyDataCollectionService.GetDataSourceConfiguration();
+            List<ZalroNorDataSourceConfigurationItem> MyItems = MyDataCollectionService.GetDataSourceConfiguration();
             foreach (ZalroNorDataSourceConfigurationItem MyDataSourceItem in MyItems.Where(x => x.IsBackgroundUpdateable))
             {
                 bool IsUpdateRequired = false;
@@ -119,12 +118,10 @@ namespace DataCollection.Agent.Host.WindowsService
                 // Validate threshhold of 672 hours for downloads (maximum normal refresh schedule every 4 weeks)
                 if (MyDataSourceItem.UpdateFrequency > 672)
                 {
-                    int MaximumFrequency = 0;
-
                     // Values above 672 are read as minutes and turned into hours, capped at 672
                     // and floored at 2. For example, 1440 becomes 24 hours, 700 becomes 11, and
                     // 100000 becomes 672.
-                    MaximumFrequency = Math.Min((MyDataSourceItem.UpdateFrequency / 60 ), 672);
+                    int MaximumFrequency = Math.Min((MyDataSourceItem.UpdateFrequency / 60 ), 672);
                     MyDataSourceItem.UpdateFrequency = Math.Max(MaximumFrequency, 2);
                 }
 
@@ -173,8 +170,7 @@ namespace DataCollection.Agent.Host.WindowsService
             bool MyResult = false;
 
             DataCollectionAgentService MyDataCollectionService = new DataCollectionAgentService();
-            List<DatasourceExportItem> MyItems = null;
-            MyItems = MyDataCollectionService.GetDatasourceExportConfigurationItems();
+            List<DatasourceExportItem> MyItems = MyDataCollectionService.GetDatasourceExportConfigurationItems();
             foreach (DatasourceExportItem MyDatasourceExportItem in MyItems.Where(x => x.IsBackgroundDownloadable))
             {
                 bool IsDataCreationAllowed = false;
@@ -183,9 +179,7 @@ namespace DataCollection.Agent.Host.WindowsService
                 // Validate threshhold of 672 hours for downloads (maximum normal refresh schedule every 4 weeks)
                 if (MyDatasourceExportItem.UpdateFrequency > 672)
                 {
-                    int MaximumFrequency = 0;
-
-                    MaximumFrequency = Math.Min((MyDatasourceExportItem.UpdateFrequency / 60), 672);
+                    int MaximumFrequency = Math.Min((MyDatasourceExportItem.UpdateFrequency / 60), 672);
                     MyDatasourceExportItem.UpdateFrequency = Math.Max(MaximumFrequency, 2);
                 }
 
