@@ -184,7 +184,7 @@ namespace DataCollection.Agent.Core.Services
                 // The writer is never flushed before rewinding, so the hash and the file cover
                 // only the bytes already pushed into the stream.
                 MyLastProcessedMemoryStream.Position = 0;
-                string MyFileCRC64 = String.Empty;
+                string MyFileSha256 = String.Empty;
                 const int size = 1000000;
                 var MyBufferedStream = new BufferedStream(MyLastProcessedMemoryStream, size);
                     
@@ -192,13 +192,13 @@ namespace DataCollection.Agent.Core.Services
                 {
                     // Lowercase hex with no dashes; this exact form is compared with
                     // LastProcessedFileCRCCode on later runs.
-                    MyFileCRC64 = BitConverter.ToString(sha256Obj.ComputeHash(MyBufferedStream)).Replace("-", string.Empty).ToLower();
+                    MyFileSha256 = BitConverter.ToString(sha256Obj.ComputeHash(MyBufferedStream)).Replace("-", string.Empty).ToLower();
                 }
 
                 if (dataSourceItem.LastProcessedFileCRCCode == null ||
                     forceUpload == true ||
                     string.IsNullOrEmpty(dataSourceItem.LastProcessedFileCRCCode) ||
-                    string.Compare(dataSourceItem.LastProcessedFileCRCCode, MyFileCRC64, false) != 0)
+                    string.Compare(dataSourceItem.LastProcessedFileCRCCode, MyFileSha256, false) != 0)
                 {
                     MyLastProcessedMemoryStream.Position = 0;
                     using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
@@ -208,7 +208,7 @@ namespace DataCollection.Agent.Core.Services
 
                     // The fingerprint is updated in memory before any upload; it is persisted when
                     // the caller saves the configuration.
-                    dataSourceItem.LastProcessedFileCRCCode = MyFileCRC64;
+                    dataSourceItem.LastProcessedFileCRCCode = MyFileSha256;
 
                     MyResult.Data = true;
                 }
