@@ -1,4 +1,4 @@
 using Xunit;
 
-// The jobs keep their settings in files beside the program, so the tests run one at a time.
+// The service keeps its settings in files beside the program, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
